@@ -46,14 +46,14 @@ public class CrossPromotionInterstitialPopup : PopupBase
     protected override void Start()
     {
         base.Start();
+        // The banner state is saved before anything can close the popup, so Close can restore it.
+        m_prevStateOfBannerAds = MonoSingleton<AdsManager>.Instance.AreBannerAdsEnabled();
         if (m_settingsNotFoundError || !m_crossPromotion.HasVideosToShow())
         {
             Close();
         }
         else
         {
-            // The banner state is saved before banners are disabled, so Close can restore it.
-            m_prevStateOfBannerAds = MonoSingleton<AdsManager>.Instance.AreBannerAdsEnabled();
             MonoSingleton<AdsManager>.Instance.EnableBannerAds(false);
             m_crossPromotion.PlayAd(null, Close);
             SendEllavioInterstialEvent("ellavio_intersitial_displayed");
@@ -108,9 +108,8 @@ public class CrossPromotionInterstitialPopup : PopupBase
     }
 
     /// <summary>
-    /// Music and SFX are always turned on again, not restored to their earlier state. If Close runs
-    /// before Start saves the banner state, banners are set to the default of
-    /// m_prevStateOfBannerAds, which is false.
+    /// Music and SFX are always turned on again, not restored to their earlier state. Banners are
+    /// restored to the state that Start saved.
     /// </summary>
     protected override void Close()
     {
@@ -161,7 +160,7 @@ public class CrossPromotionInterstitialPopup : PopupBase
     public static void TryShowBootPromotionInterstitial()
     {
         // Check if we have internet connection
-        KangaObjects.GameSettings v_gameSettings = MonoSingleton<GameSettingsManager>.Instance.GetGameSettings();
+        EvrarioObjects.GameSettings v_gameSettings = MonoSingleton<Evrario.GameSettingsManager>.Instance.GetGameSettings();
         bool hasInternetConnection = Application.internetReachability != NetworkReachability.NotReachable;
         bool hasPurchesedNoAds = MonoSingleton<ProductManager>.Instance.HasPurchasedNoAds() || MonoSingleton<AdsManager>.Instance.DoesUserHaveFreeAdTime();
         bool noAdsGivesBootAds = v_gameSettings.crossPromotionSettings.noAdsGivesBootAds;

@@ -162,6 +162,7 @@ public class DoubleXPButton : MonoBehaviour {
 	    // The displayed event is sent only when the button is actually turned on.
 	    SendDoubleXPAnalytics();
 	    m_doubleXPButton.SetActive(true);
+	    XPSystemEvents.SendDoubleXPLevelUp(doesDoubleEndUpLevellingUp);
 	}
     }
     

@@ -122,8 +122,8 @@ public class InventoryItemCellBase : BaseBehaviour
 
     private bool IsItemUnlocked(InventoryItem item)
     {
-        // This returns true for every item, so SetState treats every non-default item as unlocked.
-        return true;
+        // An item is unlocked once the player owns at least one.
+        return MonoSingleton<Evrario.MutationHistoryManager>.Instance.GetInventoryCount(item.code) > 0;
     }
 
     public void OnCellPressed()

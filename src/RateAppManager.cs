@@ -116,7 +116,7 @@ public class RateAppManager : MonoSingleton<RateAppManager>, MenuObserver.IDeleg
     protected override void Awake()
     {
         base.Awake();
-        KangaEvents.GameSettingsUpdated += HandleRecievedGameSettings;
+        Evrario.Utils.EvrarioEvents.GameSettingsUpdated += HandleRecievedGameSettings;
     }
     /// <summary>
     /// The handler unsubscribes itself, so interests are registered only on the first settings
@@ -124,7 +124,7 @@ public class RateAppManager : MonoSingleton<RateAppManager>, MenuObserver.IDeleg
     /// </summary>
     private void HandleRecievedGameSettings()
     {
-        KangaEvents.GameSettingsUpdated -= HandleRecievedGameSettings;
+        Evrario.Utils.EvrarioEvents.GameSettingsUpdated -= HandleRecievedGameSettings;
         RetrieveSettings();
     }
 
@@ -141,7 +141,7 @@ public class RateAppManager : MonoSingleton<RateAppManager>, MenuObserver.IDeleg
         }
 
         //more sessions until show rate popup if not now has been pressed
-        KangaObjects.GameSettings v_gameSettings = MonoSingleton<GameSettingsManager>.Instance.GetGameSettings();
+        EvrarioObjects.GameSettings v_gameSettings = MonoSingleton<Evrario.GameSettingsManager>.Instance.GetGameSettings();
 
         MenuObserver.Interest[] interest = new MenuObserver.Interest[NUM_INTERESTS];
 
@@ -244,7 +244,7 @@ public class RateAppManager : MonoSingleton<RateAppManager>, MenuObserver.IDeleg
     string AppStoreURL()
     {
         string url;
-        KangaObjects.GameSettings v_gameSettings = MonoSingleton<GameSettingsManager>.Instance.GetGameSettings();
+        EvrarioObjects.GameSettings v_gameSettings = MonoSingleton<Evrario.GameSettingsManager>.Instance.GetGameSettings();
 
         if (UnityEngine.Application.platform == UnityEngine.RuntimePlatform.Android)
         {

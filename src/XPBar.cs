@@ -176,23 +176,21 @@ public class XPBar : UI.Screen
     {
         GameSettings gameSettings = MonoSingleton<Evrario.GameSettingsManager>.Instance.GetGameSettings();
         GameSettings.XPSystemSettings xpSettings = gameSettings.xpSystemSettings;
-        // The speed math below works in XP units. For example, 200 XP to go at 0.5 per frame with
+        // The speed math below works in XP units. For example, 200 XP to go at 2 per frame with
         // a fixedDeltaTime of 0.02 gives 2s.
         m_target = xp;        
         //target - current
         float totalIteratorFrames = m_target - m_barValue;
         //sets how fast it goes through bar
         m_numPerFrame = xpSettings.xpBarValueToGivePerFrame;
-        // This multiplies the remaining XP by the per-frame value, not divides, so it tracks the
-        // time only when the setting describes frames per point.
-        float totalTime = (totalIteratorFrames * m_numPerFrame) * Time.fixedDeltaTime;
+        // The XP to go divided by the XP per frame gives the frames, times the frame time.
+        float totalTime = (totalIteratorFrames / m_numPerFrame) * Time.fixedDeltaTime;
 
         m_maxTime = xpSettings.xpBarMaxWaitTime;
         if (totalTime > m_maxTime)
         {
-            // When the estimate exceeds the max wait, the step is raised so long gains finish
-            // faster.
-            m_numPerFrame = (totalTime / m_maxTime);
+            // When the estimate exceeds the max wait, the step grows so the fill ends within it.
+            m_numPerFrame = m_numPerFrame * (totalTime / m_maxTime);
         }
 
         m_floatTempBarValue = m_barValue;
@@ -368,6 +366,7 @@ public class XPBar : UI.Screen
     {
         // Clearing this flag resumes Update's lerp and lets InterruptBar run again.
         m_hasLeveledUp = false;
+        m_isAllowedToLerp = true;
 
         if (MonoSingleton<XPManager>.Instance.HasUserHitLevelCap())
         {
@@ -379,7 +378,6 @@ public class XPBar : UI.Screen
         // Leftover XP beyond the level keeps filling the bar; with none left, the particles stop.
         if ((m_target > m_barValue))
         {
-            m_isAllowedToLerp = true;
             PlayLoopingXPSound();
         }
         else

@@ -75,7 +75,7 @@ namespace Core.UI
 
             MonoSingleton<AudioManager>.Instance.PlayOneShot(SFX_PRESSED_STAR, Core.Audio.AudioCategory.SFX_UI);
 
-            KangaObjects.GameSettings v_gameSettings = MonoSingleton<GameSettingsManager>.Instance.GetGameSettings();
+            EvrarioObjects.GameSettings v_gameSettings = MonoSingleton<Evrario.GameSettingsManager>.Instance.GetGameSettings();
             m_rating = number;
 
             for (int i = 0; i < m_stars.Length; i++)
@@ -143,7 +143,7 @@ namespace Core.UI
         {
             MonoSingleton<AudioManager>.Instance.PlayOneShot(SFX_NOT_NOW, Core.Audio.AudioCategory.SFX_UI);
 
-            KangaObjects.GameSettings v_gameSettings = MonoSingleton<GameSettingsManager>.Instance.GetGameSettings();
+            EvrarioObjects.GameSettings v_gameSettings = MonoSingleton<Evrario.GameSettingsManager>.Instance.GetGameSettings();
 
 
             // Closing with no stars, or with a high rating, only postpones the prompt. A low
@@ -164,7 +164,7 @@ namespace Core.UI
         {
             MonoSingleton<AudioManager>.Instance.PlayOneShot(SFX_CONFIRM, Core.Audio.AudioCategory.SFX_UI);
 
-            KangaObjects.GameSettings v_gameSettings = MonoSingleton<GameSettingsManager>.Instance.GetGameSettings();
+            EvrarioObjects.GameSettings v_gameSettings = MonoSingleton<Evrario.GameSettingsManager>.Instance.GetGameSettings();
 
             if (m_rating > v_gameSettings.ratingsSettings.ratingReviewThreshold)
             {

@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Core.Ads;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in and the singletons are static: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// A fresh device for each test: an empty data folder, online, and the log kept.
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+    protected readonly List<string> Logs = new List<string>();
+    private readonly string m_folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+    protected GameTest()
+    {
+        Engine.Reset();
+        Application.persistentDataPath = m_folder;
+        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        Application.platform = RuntimePlatform.LinuxPlayer;
+        AdNetwork.s_nextVideoResult = AdsManager.VideoResult.Finished;
+        Application.logMessageReceived += KeepLog;
+        NewAppRun();
+    }
+
+    private void KeepLog(string message, string stackTrace, LogType type)
+    {
+        Logs.Add(message);
+    }
+
+    /// <summary>
+    /// What a new run of the app starts without: the scene and the once-a-run boot interstitial.
+    /// </summary>
+    protected void NewAppRun()
+    {
+        Engine.Reset();
+        typeof(CrossPromotionInterstitialPopup).GetField("s_bootCrossPromoInterstititalRequested", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        Logs.Clear();
+    }
+
+    /// <summary>
+    /// The boot object as the first scene adds it, then frames until the settings have arrived.
+    /// </summary>
+    protected void Boot()
+    {
+        new GameObject("Boot").AddComponent<GameBoot>();
+        Engine.Step();
+        Engine.Step();
+    }
+
+    protected T Live<T>() where T : UnityEngine.Object
+    {
+        return UnityEngine.Object.FindObjectOfType<T>();
+    }
+
+    protected bool Logged(string text)
+    {
+        return Logs.Any(l => l.Contains(text));
+    }
+
+    public void Dispose()
+    {
+        Application.logMessageReceived -= KeepLog;
+        Engine.Reset();
+        if (Directory.Exists(m_folder))
+        {
+            Directory.Delete(m_folder, true);
+        }
+    }
+}
