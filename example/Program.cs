@@ -18,7 +18,8 @@ public static class Program
         Application.persistentDataPath = Path.GetFullPath(args.Length > 0 ? args[0] : "example-data");
         Console.WriteLine("Data folder: " + Application.persistentDataPath);
         Try("the boot", () => new GameObject("Boot").AddComponent<GameBoot>());
-        Try("the frame", () => Engine.Step());
+        // The boot frame, and the next, in which the settings arrive.
+        Try("the frame", () => Engine.Run(0.04f));
         string line;
         while ((line = Console.ReadLine()) != null)
         {

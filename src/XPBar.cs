@@ -418,11 +418,12 @@ public class XPBar : UI.Screen
             if (m_isAllowedToLerp && !m_hasLeveledUp)
             {
                 m_floatTempBarValue += m_numPerFrame;
-                // The bar is clamped to m_barMax, so a gain that passes the level stops at full
-                // until the level-up resets it.
+                // The bar is clamped to its target, so the last step shows no XP that was not
+                // given, and to m_barMax, so a gain that passes the level stops at full until the
+                // level-up resets it.
                 m_barValue = m_floatTempBarValue;
                 
-                m_barValue = Mathf.Clamp(m_barValue, 0, m_barMax);
+                m_barValue = Mathf.Clamp(m_barValue, 0, Mathf.Min(m_target, m_barMax));
                 
                 HandleUpdateXP();
                 // Level-up is checked every frame with the shown value, so the event fires when

@@ -54,6 +54,16 @@ public abstract class GameTest : IDisposable
         Engine.Step();
     }
 
+    protected static void Wait(float seconds)
+    {
+        Engine.Run(seconds);
+    }
+
+    protected static EvrarioObjects.GameSettings Settings
+    {
+        get { return Core.Utils.MonoSingleton<Evrario.GameSettingsManager>.Instance.GetGameSettings(); }
+    }
+
     protected T Live<T>() where T : UnityEngine.Object
     {
         return UnityEngine.Object.FindObjectOfType<T>();

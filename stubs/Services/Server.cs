@@ -1,5 +1,5 @@
 // Stand-in for the game server: there is no server here. The version is the app's own, and a new
-// version is one that differs from the version kept at the last run.
+// version is one that differs from the version kept at the last run that asked.
 using Core.Utils;
 using UnityEngine;
 
@@ -20,7 +20,8 @@ namespace Kanga
         protected override void Init()
         {
             AuthDetails = new AuthDetails { authGameEditionVersion = Application.version };
-            IsNewVersion = SaveDataManager.GetString(SAVE_LAST_VERSION, null) != Application.version;
+            string lastVersion = SaveDataManager.GetString(SAVE_LAST_VERSION, null);
+            IsNewVersion = lastVersion != null && lastVersion != Application.version;
             SaveDataManager.SetString(SAVE_LAST_VERSION, Application.version);
         }
     }
