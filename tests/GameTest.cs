@@ -35,12 +35,15 @@ public abstract class GameTest : IDisposable
     }
 
     /// <summary>
-    /// What a new run of the app starts without: the scene and the once-a-run boot interstitial.
+    /// What a new run of the app starts without: the scene and the interstitial's run state.
     /// </summary>
     protected void NewAppRun()
     {
         Engine.Reset();
-        typeof(CrossPromotionInterstitialPopup).GetField("s_bootCrossPromoInterstititalRequested", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        foreach (FieldInfo field in typeof(CrossPromotionInterstitialPopup).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+        {
+            field.SetValue(null, field.FieldType == typeof(bool) ? false : null);
+        }
         Logs.Clear();
     }
 
