@@ -24,6 +24,7 @@ public abstract class GameTest : IDisposable
         Application.persistentDataPath = m_folder;
         Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         Application.platform = RuntimePlatform.LinuxPlayer;
+        Application.version = "1.0.0";
         AdNetwork.s_nextVideoResult = AdsManager.VideoResult.Finished;
         Application.logMessageReceived += KeepLog;
         NewAppRun();
