@@ -27,7 +27,7 @@ namespace UnityEngine
                 started = false;
                 foreach (Behaviour behaviour in Behaviours().Where(b => !b.m_started && b.m_awoken && b.isActiveAndEnabled).ToList())
                 {
-                    if (!behaviour.m_destroyed && !behaviour.m_started && behaviour.isActiveAndEnabled)
+                    if (!behaviour.m_destroyed && !behaviour.m_started && behaviour.isActiveAndEnabled && !PendingDestroy(behaviour))
                     {
                         behaviour.m_started = true;
                         Lifecycle.Send(behaviour, "Start");
@@ -108,6 +108,19 @@ namespace UnityEngine
             {
                 Print(child.gameObject, depth + 1, text);
             }
+        }
+
+        /// <summary>An object destroyed before its first frame gets no Start.</summary>
+        private static bool PendingDestroy(Component component)
+        {
+            for (Transform t = component.transform; t != null; t = t.m_parent)
+            {
+                if (s_toDestroy.Contains(t.gameObject))
+                {
+                    return true;
+                }
+            }
+            return s_toDestroy.Contains(component);
         }
 
         /// <summary>A live object by its name, active or not.</summary>
