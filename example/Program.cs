@@ -8,7 +8,6 @@ using System.Linq;
 using System.Reflection;
 using UI;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Object = UnityEngine.Object;
 
 public static class Program
@@ -143,10 +142,6 @@ public static class Program
         if (typeof(Object).IsAssignableFrom(type))
         {
             return Load(arg, type);
-        }
-        if (type == typeof(PointerEventData))
-        {
-            return new PointerEventData();
         }
         if (type == typeof(string) || type.IsPrimitive)
         {

@@ -125,7 +125,9 @@ public class AdsTests : GameTest
         Assert.True(banner == null);
 
         Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        Ads.EnableBannerAds(true);
         Engine.Step();
+        Assert.Null(Live<CrossPromotionBanner>());
         Ads.EnableBannerAds(true);
         Engine.Step();
         Assert.NotNull(Live<CrossPromotionBanner>());

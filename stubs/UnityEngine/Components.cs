@@ -131,7 +131,6 @@ namespace UnityEngine.UI
     /// <summary>Logs the drags and scrolls it receives.</summary>
     public class ScrollRect : Behaviour
     {
-        public bool horizontal;
         public Transform content;
 
         public void OnBeginDrag(PointerEventData eventData) { Received("OnBeginDrag"); }

@@ -68,8 +68,6 @@ namespace UnityEngine
         internal bool m_isAsset;
         private readonly Transform m_transform;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, false) { }
 
         internal GameObject(string name, bool isAsset)
@@ -160,7 +158,6 @@ namespace UnityEngine
         internal virtual string Describe() { return null; }
 
         public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }
         public T GetComponentInChildren<T>() { return m_gameObject.GetComponentInChildren<T>(); }
     }
 
@@ -169,7 +166,7 @@ namespace UnityEngine
         internal Transform m_parent;
         internal readonly List<Transform> m_children = new List<Transform>();
 
-        public Transform parent { get { return m_parent; } set { SetParent(value); } }
+        public Transform parent { get { return m_parent; } }
         public int childCount { get { return m_children.Count; } }
         public Transform GetChild(int index) { return m_children[index]; }
 

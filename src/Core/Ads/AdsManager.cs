@@ -48,10 +48,9 @@ namespace Core.Ads
             {
                 m_adsAvailable = available;
                 AdEvents.SendAdsAvailability(available);
-                HideBanners();
-                if (available && m_bannerAdsEnabled)
+                if (!available)
                 {
-                    ShowBanner();
+                    AdNetwork.HideBanner();
                 }
             }
         }
