@@ -209,7 +209,8 @@ public class CrossPromotionInterstitialPopup : PopupBase
     public static bool IsCrossPromotionCoolingDown()
     {
         CrossPromotionLocation v_locationSettings = MonoSingleton<CrossPromotionManager>.Instance.GetLocationSettings(s_interstitialLocation);
-        long coolDown = v_locationSettings.GetIntParam("coolDown");
+        // With no settings for the location there is no cooldown.
+        long coolDown = v_locationSettings != null ? v_locationSettings.GetIntParam("coolDown") : 0;
         long lastShownTime = SaveDataManager.GetLong("interstitial_shown_timestamp", 0);
         long cooldownCalc = coolDown / 1000;
         long difference = Core.Utils.Date.GetEpochTime() - lastShownTime;

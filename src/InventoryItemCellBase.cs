@@ -90,6 +90,7 @@ public class InventoryItemCellBase : BaseBehaviour
 	    else
 	    {
 	        Debugger.Log("item was null");
+	        m_itemInfo = null;
 	    }
 		// State is applied after the item info lookup, because SetState does nothing while
 		// m_itemInfo is null.

@@ -67,12 +67,16 @@ public class XPBar : UI.Screen
     protected override void OnEnable()
     {
         base.OnEnable();
+        // Re-activation resets the animator, so it is frozen again at the shown value; the lerp
+        // then goes on to any XP given while the bar was hidden.
+        m_barAnim.speed = 0;
+        HandleUpdateXP();
     }
 
     /// <summary>
-    /// This sets some values that need to be run on awake and enable
+    /// This sets some values that need to be run on awake
     /// to overcome limitations with the animator such as calling play
-    /// when the gameObject is inactive.
+    /// when the gameObject is inactive. OnEnable freezes the animator again.
     /// </summary>
     private void SetValues()
     {

@@ -247,10 +247,14 @@ public class XPRewardScreen : UI.Screen
             MonoSingleton<AudioManager>.Instance.PlayOneShot(AUDIO_BACK,
                 (int)AudioManager.AudioChannel.SFX, 1);
             m_didEquip = false;
-            SendRewardAnalytics(m_itemInfo.clientID, m_didEquip);
-            // Grants one unit of the item by its code.
-            MonoSingleton<MutationHistoryManager>.Instance.DoInventoryTransaction(m_item.code, 1);
-            MonoSingleton<NotificationRefresher>.Instance.SendLocalNotification(m_item.clientID, INVENTORY);
+            // With no item left to unlock, the screen closes and grants nothing.
+            if (m_item != null)
+            {
+                SendRewardAnalytics(m_itemInfo.clientID, m_didEquip);
+                // Grants one unit of the item by its code.
+                MonoSingleton<MutationHistoryManager>.Instance.DoInventoryTransaction(m_item.code, 1);
+                MonoSingleton<NotificationRefresher>.Instance.SendLocalNotification(m_item.clientID, INVENTORY);
+            }
             m_uiAnimator.PlayAnimation(ANIM_XPREWARDSEQUENCEEXIT, CloseCallback);
         }
     }
@@ -278,9 +282,12 @@ public class XPRewardScreen : UI.Screen
             MonoSingleton<AudioManager>.Instance.PlayOneShot(AUDIO_EQUIP_PRESSED,
                 (int)AudioManager.AudioChannel.SFX, 1);
             m_didEquip = true;
-            SendRewardAnalytics(m_itemInfo.clientID, m_didEquip);
-            MonoSingleton<MutationHistoryManager>.Instance.DoInventoryTransaction(m_item.code, 1);
-            MonoSingleton<InventoryItemThemeManager>.Instance.EquipItem(m_item);
+            if (m_item != null)
+            {
+                SendRewardAnalytics(m_itemInfo.clientID, m_didEquip);
+                MonoSingleton<MutationHistoryManager>.Instance.DoInventoryTransaction(m_item.code, 1);
+                MonoSingleton<InventoryItemThemeManager>.Instance.EquipItem(m_item);
+            }
             m_uiAnimator.PlayAnimation(ANIM_XPREWARDSEQUENCEEXIT, CloseCallback);
         }
     }

@@ -269,11 +269,16 @@ public class XPTests : GameTest
     public void TheBarFollowsItsScreenAndComesOnTop()
     {
         Boot();
+        XP.GiveXP(30);
+        Wait(0.5f);
         XPBarScreen screen = Live<XPBarScreen>();
         screen.gameObject.SetActive(false);
         Assert.Null(Live<XPBar>());
         screen.gameObject.SetActive(true);
         Assert.NotNull(Live<XPBar>());
+        Animator bar = Engine.FindByName("Bar").GetComponent<Animator>();
+        Assert.Equal(0, bar.speed);
+        Assert.Equal(0.3f, bar.normalizedTime, 3);
         screen.HideXPBar(true);
         Assert.Null(Live<XPBar>());
         screen.HideXPBar(false);
@@ -325,5 +330,10 @@ public class XPTests : GameTest
         MonoSingleton<MutationHistoryManager>.Instance.DoInventoryTransaction("TABLE_WOOD", 1);
         Assert.Null(XP.CalculateItemToUnlock("table_blue", true));
         Assert.Equal("table_blue", XP.CalculateItemToUnlock(string.Empty).clientID);
+
+        MonoSingleton<MutationHistoryManager>.Instance.DoInventoryTransaction("TABLE_BLUE", 1);
+        XP.GiveXP(100);
+        TakeReward(false);
+        Assert.Null(Live<XPRewardScreen>());
     }
 }

@@ -35,6 +35,13 @@ namespace UnityEngine
 
         public void Play(string stateName) { Play(stateName, 0, 0); }
 
+        /// <summary>Deactivation rebinds the animator: its state and speed go back to the defaults.</summary>
+        private void OnDisable()
+        {
+            currentState = null;
+            speed = 1;
+        }
+
         public void Play(string stateName, int layer, float normalizedTime)
         {
             currentState = stateName;

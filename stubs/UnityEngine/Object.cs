@@ -256,6 +256,11 @@ namespace UnityEngine
                 Engine.s_coroutines.Remove(coroutine);
             }
         }
+
+        public void StopAllCoroutines()
+        {
+            Engine.s_coroutines.RemoveAll(c => c.m_owner == this);
+        }
     }
 
     internal static class Lifecycle

@@ -77,6 +77,8 @@ namespace Core.UI
 
             EvrarioObjects.GameSettings v_gameSettings = MonoSingleton<Evrario.GameSettingsManager>.Instance.GetGameSettings();
             m_rating = number;
+            // Star fills still pending from an earlier press would fill stars above this rating.
+            StopAllCoroutines();
 
             for (int i = 0; i < m_stars.Length; i++)
             {
