@@ -73,7 +73,7 @@ public class CrossPromotionAmbient : BaseBehaviour
     /// </summary>
     private void Init()
     {
-        bool enabled = false;
+        bool shown = false;
 
         if (Application.internetReachability != NetworkReachability.NotReachable)
         {
@@ -97,11 +97,11 @@ public class CrossPromotionAmbient : BaseBehaviour
                     m_crossPromotion.PlayAd(null, null, true);
                 }
 
-                enabled = true;
+                shown = true;
             }
         }
 
-        if (enabled == false)
+        if (!shown)
         {
             // Otherwise make it inactive
             if (m_crossPromotion == null)

@@ -135,13 +135,13 @@ public class CrossPromotionBanner : BaseBehaviour
         }
 
         CrossPromotionLocation v_locationSettings = MonoSingleton<CrossPromotionManager>.Instance.GetLocationSettings(s_bannerLocation);
-        bool v_didShow = v_locationSettings != null && v_locationSettings.CanShow() && v_locationSettings.CanShow_AdsBetween();
+        bool v_canShow = v_locationSettings != null && v_locationSettings.CanShow() && v_locationSettings.CanShow_AdsBetween();
         // If not increase counters
-        if (!v_didShow && v_locationSettings != null)
+        if (!v_canShow && v_locationSettings != null)
         {
             v_locationSettings.IncreaseAdsBetweenCounter();
         }
-        return v_didShow;
+        return v_canShow;
     }
 
     /// <summary>

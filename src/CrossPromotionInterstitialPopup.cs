@@ -172,14 +172,14 @@ public class CrossPromotionInterstitialPopup : PopupBase
             if (!hasPurchesedNoAds || noAdsGivesBootAds)
             {
                 // Check if can show
-                CrossPromotionLocation v_discoveryLocationSettings = MonoSingleton<CrossPromotionManager>.Instance.GetLocationSettings(s_bootLocation);
-                bool v_didShow = v_discoveryLocationSettings != null && v_discoveryLocationSettings.CanShow_BootsBetween();
+                CrossPromotionLocation v_bootLocationSettings = MonoSingleton<CrossPromotionManager>.Instance.GetLocationSettings(s_bootLocation);
+                bool v_canShow = v_bootLocationSettings != null && v_bootLocationSettings.CanShow_BootsBetween();
                 // Set before the show check, so a refused boot show is not retried later in the
                 // same run.
                 s_bootCrossPromoInterstititalRequested = true;
 
                 // Show if we can
-                if (v_didShow)
+                if (v_canShow)
                 {
                     s_currentLocation = s_bootLocation;
                     ShowCrossPromotionInterstitial(null, "boot");
@@ -212,9 +212,9 @@ public class CrossPromotionInterstitialPopup : PopupBase
         // With no settings for the location there is no cooldown.
         long coolDown = v_locationSettings != null ? v_locationSettings.GetIntParam("coolDown") : 0;
         long lastShownTime = SaveDataManager.GetLong("interstitial_shown_timestamp", 0);
-        long cooldownCalc = coolDown / 1000;
+        long coolDownSeconds = coolDown / 1000;
         long difference = Core.Utils.Date.GetEpochTime() - lastShownTime;
-        return difference < cooldownCalc;
+        return difference < coolDownSeconds;
     }
 
     public static bool CanShowCrossPromotionInterstitial()
@@ -228,16 +228,16 @@ public class CrossPromotionInterstitialPopup : PopupBase
 
         CrossPromotionLocation v_locationSettings = MonoSingleton<CrossPromotionManager>.Instance.GetLocationSettings(s_interstitialLocation);
         // If enough time has passed and we didn't force it show it
-        bool v_didShow = v_locationSettings != null && v_locationSettings.CanShow() && v_locationSettings.CanShow_AdsBetween();
+        bool v_canShow = v_locationSettings != null && v_locationSettings.CanShow() && v_locationSettings.CanShow_AdsBetween();
 
-        if (v_didShow)
+        if (v_canShow)
         {
             // A passed check selects the interstitial location for the next
             // ShowCrossPromotionInterstitial, so the check must come before the show.
             s_currentLocation = s_interstitialLocation;
         }
         
-        return v_didShow;
+        return v_canShow;
     }
 
     public static void ShowCrossPromotionInterstitial(System.Action onFinish, string analitycsLocation)

@@ -258,13 +258,9 @@ public class InventoryItemCellBase : BaseBehaviour
             //if this is not default is it locked on this deveice?
             if(!isDefault)
             {
-                bool isLocked = false;
+                bool isUnlocked = IsItemUnlocked(m_item);
 
-                // isLocked holds the unlocked result, so true here leads to the unlocked and
-                // equipped paths.
-                isLocked = IsItemUnlocked(m_item);                  
-
-                if(isLocked)
+                if(isUnlocked)
                 {
                     bool isEquipped = MonoSingleton<InventoryItemThemeManager>.Instance.IsItemEquipped(m_item);
 

@@ -184,11 +184,11 @@ public class XPBar : UI.Screen
         // a fixedDeltaTime of 0.02 gives 2s.
         m_target = xp;        
         //target - current
-        float totalIteratorFrames = m_target - m_barValue;
+        float xpToGo = m_target - m_barValue;
         //sets how fast it goes through bar
         m_numPerFrame = xpSettings.xpBarValueToGivePerFrame;
         // The XP to go divided by the XP per frame gives the frames, times the frame time.
-        float totalTime = (totalIteratorFrames / m_numPerFrame) * Time.fixedDeltaTime;
+        float totalTime = (xpToGo / m_numPerFrame) * Time.fixedDeltaTime;
 
         m_maxTime = xpSettings.xpBarMaxWaitTime;
         if (totalTime > m_maxTime)
