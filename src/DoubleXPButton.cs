@@ -77,9 +77,7 @@ public class DoubleXPButton : MonoBehaviour {
 			    case AdsManager.VideoResult.Finished:
 				// m_xpToGive is read only when the video finishes, so a Config call made while the
 				// ad plays changes the amount given.
-				int xpToGive = m_xpToGive;
-
-				MonoSingleton<XPManager>.Instance.GiveXP(xpToGive);
+				MonoSingleton<XPManager>.Instance.GiveXP(m_xpToGive);
 				if (m_videoCallback!=null)
 				{
 				    // The callback runs only after a finished video and after the XP has been
@@ -128,14 +126,12 @@ public class DoubleXPButton : MonoBehaviour {
 	    return;
 	}
 	
-	int xpx2 = m_xpToGive * 2;
-	
 	// The random roll happens on every call, even when an earlier check hides the button, so each
 	// call draws a new number.
 	bool chanceToShow = CanShowDoubleXPButton();
 	bool isUserRequestedAdAvaiable = MonoSingleton<AdsManager>.Instance.CanShowUserRequestedAd(AUDIO_DOUBLE_XP);
 	bool doesEndUpLevellingUp     = MonoSingleton<XPManager>.Instance.WillLevelUp(m_xpToGive);
-	bool doesDoubleEndUpLevellingUp = MonoSingleton<XPManager>.Instance.WillLevelUp((xpx2));
+	bool doesDoubleEndUpLevellingUp = MonoSingleton<XPManager>.Instance.WillLevelUp(m_xpToGive * 2);
 	bool hasInternet = Application.internetReachability != NetworkReachability.NotReachable;
 
 

@@ -273,23 +273,18 @@ public class RateAppManager : MonoSingleton<RateAppManager>, MenuObserver.IDeleg
     /// <param name="data"></param>
     public void Notify(System.Object data)
     {
-        bool show = false;
+        bool show = true;
         if (data != null)
         {
             ((TriggerGroup)data).triggered = true;
         }
 
-        bool flag = true;
         for (int i = 0; i < m_triggers.Length; i++)
         {
             if (!m_triggers[i].triggered)
             {
-                flag = false;
+                show = false;
             }
-        }
-        if (flag)
-        {
-            show = true;
         }
 
         //If all the groups have triggered
@@ -300,10 +295,7 @@ public class RateAppManager : MonoSingleton<RateAppManager>, MenuObserver.IDeleg
             // All interest sets have been triggered, remove the flags to try again
             for (int i = 0; i < m_triggers.Length; i++)
             {
-                for (int j = 0; j < m_triggers.Length; j++)
-                {
-                    m_triggers[i].triggered = false;
-                }
+                m_triggers[i].triggered = false;
             }
         }
     }

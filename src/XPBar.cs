@@ -141,7 +141,7 @@ public class XPBar : UI.Screen
 
         int newNextLevelValue = MonoSingleton<XPManager>.Instance.GetNextLevelXPForLevel();
         // If GetNextLevelXPForLevel returns 0, the division gives an infinite or NaN fraction.
-        float tval = ((float) MonoSingleton<XPManager>.Instance.GetXP()) / ((float) newNextLevelValue);
+        float tval = (float) MonoSingleton<XPManager>.Instance.GetXP() / newNextLevelValue;
         m_barAnim.Play(ANIM_XPBAR0TO100PERCENT, 0, tval);
     }
 
@@ -380,7 +380,7 @@ public class XPBar : UI.Screen
         }
         
         // Leftover XP beyond the level keeps filling the bar; with none left, the particles stop.
-        if ((m_target > m_barValue))
+        if (m_target > m_barValue)
         {
             PlayLoopingXPSound();
         }
@@ -425,9 +425,7 @@ public class XPBar : UI.Screen
                 // The bar is clamped to its target, so the last step shows no XP that was not
                 // given, and to m_barMax, so a gain that passes the level stops at full until the
                 // level-up resets it.
-                m_barValue = m_floatTempBarValue;
-                
-                m_barValue = Mathf.Clamp(m_barValue, 0, Mathf.Min(m_target, m_barMax));
+                m_barValue = Mathf.Clamp(m_floatTempBarValue, 0, Mathf.Min(m_target, m_barMax));
                 
                 HandleUpdateXP();
                 // Level-up is checked every frame with the shown value, so the event fires when
@@ -485,11 +483,9 @@ public class XPBar : UI.Screen
     /// </summary>
     private void UpdateToolTip()
     {
-        int xpRemaining = 0;
-
         // For example, with a max of 500 and a bar at 320.7, the tooltip reads 180, because the
         // value is truncated before the subtraction.
-        xpRemaining = m_barMax - (int) m_barValue;
+        int xpRemaining = m_barMax - (int) m_barValue;
 
         m_xpBarText.text = string.Format(TextManager.Get("XPBar.ToolTipText"), xpRemaining.ToString());
     }

@@ -169,8 +169,7 @@ public class XPRewardScreen : UI.Screen
         
         // The old ID is saved before m_item is replaced, for the prize_reroll event.
         m_oldClientIDOfReward = m_item.clientID;
-        string clientId = m_item.clientID;
-        m_item = MonoSingleton<XPManager>.Instance.CalculateItemToUnlock(clientId, true);
+        m_item = MonoSingleton<XPManager>.Instance.CalculateItemToUnlock(m_item.clientID, true);
 
         m_itemInfo = MonoSingleton<InventoryItemThemeManager>.Instance.GetItemInformation(m_item);
         ConfigPopUp();
